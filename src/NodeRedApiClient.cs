@@ -21,7 +21,7 @@ namespace Rentenia.EdgeConnector.Infrastructure.NodeRedClient
 
         public async Task<string> GetFlows(CancellationToken cancellationToken = default)
         {
-            var pathAndQuery = new Url($"flows");
+            var pathAndQuery = new Url("flows");
 
             // The token handler adds the bearer token and API version headers, so this call
             // carries no headers of its own.
@@ -32,7 +32,7 @@ namespace Rentenia.EdgeConnector.Infrastructure.NodeRedClient
 
         public async Task<SetFlowsResponse> SetFlows(string jsonConfig, CancellationToken cancellationToken = default)
         {
-            var pathAndQuery = new Url($"flows");
+            var pathAndQuery = new Url("flows");
 
             // The token handler marks this POST as a full deployment, so the posted JSON replaces
             // every existing flow.
