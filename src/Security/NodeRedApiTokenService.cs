@@ -88,9 +88,8 @@ namespace Rentenia.EdgeConnector.Infrastructure.NodeRedClient.Security
 
                 if (!response.IsSuccessStatusCode)
                 {
-                    var statusCode = response.StatusCode;
                     var errorDetails = await response.Content.ReadAsStringAsync();
-                    throw new NodeRedApiException(statusCode, errorDetails);
+                    throw new NodeRedApiException(response.StatusCode, errorDetails);
                 }
 
                 try
